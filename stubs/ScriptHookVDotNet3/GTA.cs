@@ -30,7 +30,7 @@ namespace GTA
         /// <summary>Milliseconds since the start.</summary>
         public static int GameTime { get; internal set; }
 
-        public static int FrameCount { get; internal set; }
+        internal static int FrameCount;
     }
 
     public sealed class Player
@@ -59,11 +59,11 @@ namespace GTA
 
         public int Handle { get; }
 
-        public Vector3 Position { get; set; }
+        public Vector3 Position { get; internal set; }
 
-        public int Health { get; set; }
+        public int Health { get; internal set; }
 
-        public int Armor { get; set; }
+        public int Armor { get; internal set; }
 
         public bool IsDead => Health <= 0;
 
@@ -103,30 +103,40 @@ namespace GTA
 
         public static Vector3 Position { get; private set; }
 
-        public static Vector3 RightVector => Vector3.Cross(_forward, new Vector3(0f, 0f, 1f)).Normalized;
+        public static Vector3 RightVector => Normalize(Cross(_forward, new Vector3(0f, 0f, 1f)));
 
         internal static void Place(Vector3 position, Vector3 direction)
         {
             Position = position;
-            _forward = direction.Normalized;
+            _forward = Normalize(direction);
         }
 
         /// <summary>Projects a point to 0-1 screen coordinates; false behind the camera or off the screen.</summary>
         internal static bool Project(Vector3 point, out float x, out float y)
         {
-            var offset = point - Position;
-            float depth = Vector3.Dot(offset, _forward);
-            var up = Vector3.Cross(RightVector, _forward);
-            x = 0.5f + 0.5f * Vector3.Dot(offset, RightVector) / (depth * TanHalfFov * 16f / 9f);
-            y = 0.5f - 0.5f * Vector3.Dot(offset, up) / (depth * TanHalfFov);
+            var offset = new Vector3(point.X - Position.X, point.Y - Position.Y, point.Z - Position.Z);
+            float depth = Dot(offset, _forward);
+            x = 0.5f + 0.5f * Dot(offset, RightVector) / (depth * TanHalfFov * 16f / 9f);
+            y = 0.5f - 0.5f * Dot(offset, Cross(RightVector, _forward)) / (depth * TanHalfFov);
             return depth > 0f && x >= 0f && x <= 1f && y >= 0f && y <= 1f;
+        }
+
+        private static float Dot(Vector3 a, Vector3 b) => a.X * b.X + a.Y * b.Y + a.Z * b.Z;
+
+        private static Vector3 Cross(Vector3 a, Vector3 b) =>
+            new Vector3(a.Y * b.Z - a.Z * b.Y, a.Z * b.X - a.X * b.Z, a.X * b.Y - a.Y * b.X);
+
+        private static Vector3 Normalize(Vector3 v)
+        {
+            float length = (float)System.Math.Sqrt(Dot(v, v));
+            return new Vector3(v.X / length, v.Y / length, v.Z / length);
         }
     }
 
     /// <summary>
-    /// The host's side, which the example and the tests play: it builds the world, deals damage, creates nothing
-    /// itself but ticks the script it is given once a frame of 1/60 s, and aborts it. Whatever the stand-in draws is
-    /// written as one line to standard output, after the number of its frame.
+    /// The host's side, which the example and the tests play: it builds the world, deals damage, ticks a script once
+    /// a frame of 1/60 s and aborts it. Whatever the stand-in draws is written as one line to standard output, after
+    /// the number of its frame.
     /// </summary>
     public static class Host
     {

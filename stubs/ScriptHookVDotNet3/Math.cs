@@ -1,4 +1,4 @@
-// A stand-in for the game and ScriptHookVDotNet: the vectors that the script and the stand-in's camera use.
+// A stand-in for the game and ScriptHookVDotNet: the vectors that the script uses.
 
 namespace GTA.Math
 {
@@ -29,21 +29,9 @@ namespace GTA.Math
             Z = z;
         }
 
-        public float Length() => (float)System.Math.Sqrt(Dot(this, this));
-
-        public Vector3 Normalized => this * (1f / Length());
-
-        public static float Distance(Vector3 a, Vector3 b) => (a - b).Length();
-
-        public static float Dot(Vector3 a, Vector3 b) => a.X * b.X + a.Y * b.Y + a.Z * b.Z;
-
-        public static Vector3 Cross(Vector3 a, Vector3 b) =>
-            new Vector3(a.Y * b.Z - a.Z * b.Y, a.Z * b.X - a.X * b.Z, a.X * b.Y - a.Y * b.X);
+        public static float Distance(Vector3 a, Vector3 b) =>
+            (float)System.Math.Sqrt((a.X - b.X) * (a.X - b.X) + (a.Y - b.Y) * (a.Y - b.Y) + (a.Z - b.Z) * (a.Z - b.Z));
 
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
-
-        public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
-
-        public static Vector3 operator *(Vector3 a, float s) => new Vector3(a.X * s, a.Y * s, a.Z * s);
     }
 }

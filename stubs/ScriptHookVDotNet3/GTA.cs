@@ -1,5 +1,5 @@
 // A stand-in for the game and ScriptHookVDotNet: the script base, the player, the peds, the world and the camera
-// that the script uses, on a small world of its own, and the host's side that creates and ticks a script.
+// that the script uses, on a small world of its own, and the host's side that ticks a script.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -59,7 +59,7 @@ namespace GTA
 
         public int Handle { get; }
 
-        public Vector3 Position { get; internal set; }
+        public Vector3 Position { get; }
 
         public int Health { get; internal set; }
 
@@ -115,9 +115,10 @@ namespace GTA
         internal static bool Project(Vector3 point, out float x, out float y)
         {
             var offset = new Vector3(point.X - Position.X, point.Y - Position.Y, point.Z - Position.Z);
+            var right = RightVector;
             float depth = Dot(offset, _forward);
-            x = 0.5f + 0.5f * Dot(offset, RightVector) / (depth * TanHalfFov * 16f / 9f);
-            y = 0.5f - 0.5f * Dot(offset, Cross(RightVector, _forward)) / (depth * TanHalfFov);
+            x = 0.5f + 0.5f * Dot(offset, right) / (depth * TanHalfFov * 16f / 9f);
+            y = 0.5f - 0.5f * Dot(offset, Cross(right, _forward)) / (depth * TanHalfFov);
             return depth > 0f && x >= 0f && x <= 1f && y >= 0f && y <= 1f;
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Media;
 using GTA;
@@ -95,10 +96,10 @@ public class DamageIndicator : Script
                         // The file's size is scaled by two thirds. For example, 1.5 in the file
                         // becomes a size of 1.0. A value that does not parse keeps the previous
                         // size.
-                        if (float.TryParse(value, out var minV)) MinSize = 0.6666667f * minV;
+                        if (float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out var minV)) MinSize = 0.6666667f * minV;
                         break;
                     case var k when k == StringTable.GetString12():
-                        if (float.TryParse(value, out var maxV)) MaxSize = 0.6666667f * maxV;
+                        if (float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out var maxV)) MaxSize = 0.6666667f * maxV;
                         break;
                     case var k when k == StringTable.GetString13():
                         if (bool.TryParse(value, out var sndEnabled)) SoundEnabled = sndEnabled;
@@ -214,7 +215,7 @@ public class DamageIndicator : Script
                         CreateIndicator(ped, actualHealthDamage, hitType);
                     }
 
-                    PlaySound(hitType == HitKind.HeadShot ? StringTable.GetString1() : StringTable.GetString0());
+                    PlaySound(hitType == HitKind.Kill ? KillSound : BoneHitSound);
                 }
                 Function.Call(Hash.CLEAR_ENTITY_LAST_DAMAGE_ENTITY, ped);
                 // The baseline moves forward after every tick, whether or not there was damage.

@@ -233,7 +233,7 @@ public class DamageIndicator : Script
         // tick running every frame.
         foreach (var indicator in _indicators)
         {
-            indicator.Draw2();
+            indicator.Draw();
         }
     }
 
@@ -351,13 +351,13 @@ public class DamageIndicator : Script
     }
 
     /// <summary>
-    /// Step advances the indicator by one frame and returns true when it should be removed. Draw2
+    /// Step advances the indicator by one frame and returns true when it should be removed. Draw
     /// renders it for the current frame.
     /// </summary>
     private interface IIndicator
     {
         bool Step();
-        void Draw2();
+        void Draw();
     }
 
     private class ScreenTextIndicator : IIndicator
@@ -392,7 +392,7 @@ public class DamageIndicator : Script
             // indicator.
             return _elapsed >= _lifetime;
         }
-        public void Draw2()
+        public void Draw()
         {
             var worldPos = _position;
             Vector2 screenPos;
@@ -455,7 +455,7 @@ public class DamageIndicator : Script
             return _elapsed >= _lifetime;
         }
 
-        public void Draw2()
+        public void Draw()
         {
             if (!WorldToScreen(_position, out var screen))
                 return;

@@ -202,8 +202,8 @@ public class DamageIndicator : Script
 
                 // Armour loss and health loss are added to give the shown number. For example, 20
                 // armour plus 15 health shows 35.
-                int actualHealthDamage = armorDamage + healthDamage;
-                if (actualHealthDamage > 0)
+                int totalDamage = armorDamage + healthDamage;
+                if (totalDamage > 0)
                 {
                     if (hitType == HitKind.Kill)
                     {
@@ -212,7 +212,7 @@ public class DamageIndicator : Script
                     }
                     else
                     {
-                        CreateIndicator(ped, actualHealthDamage, hitType);
+                        CreateIndicator(ped, totalDamage, hitType);
                     }
 
                     PlaySound(hitType == HitKind.Kill ? KillSound : BoneHitSound);
@@ -267,11 +267,11 @@ public class DamageIndicator : Script
 
         // t is in [0,1), so the size falls between MinSize (inclusive) and MaxSize (exclusive). If
         // MinSize is larger than MaxSize, the range simply runs downward.
-        float size = RandomRange(MinSize, MaxSize, (float)_rng.NextDouble());
+        float size = Lerp(MinSize, MaxSize, (float)_rng.NextDouble());
         _indicators.Add(new ScreenTextIndicator(pos, damage, color, size));
     }
 
-    private static float RandomRange(float min, float max, float t) => min + (max - min) * t;
+    private static float Lerp(float min, float max, float t) => min + (max - min) * t;
 
     private void PlaySound(string soundName)
     {
@@ -434,17 +434,17 @@ public class DamageIndicator : Script
         private Vector3 _position;
         private readonly string _textureDict;
         private readonly string _textureName;
-        private readonly float _baseTextSize;
+        private readonly float _baseSize;
         private int _elapsed;
         private readonly int _lifetime = 1300; // мс
         private float _upwardSpeed = 0.6f;
 
-        public WorldSpriteIndicator(Vector3 position, string textureDict, string textureName, float baseTextSize = 0.05f)
+        public WorldSpriteIndicator(Vector3 position, string textureDict, string textureName, float baseSize = 0.05f)
         {
             _position = position;
             _textureDict = textureDict;
             _textureName = textureName;
-            _baseTextSize = baseTextSize;
+            _baseSize = baseSize;
         }
 
         public bool Step()
@@ -467,7 +467,7 @@ public class DamageIndicator : Script
             float distance = Vector3.Distance(GameplayCamera.Position, _position);
             // The same distance falloff as the text, with a floor of 0.02. The height is 1.5 times
             // the width.
-            float scale = Math.Max(0.02f, _baseTextSize * 1.5f * (1f / Math.Max(1f, distance * 0.6f)));
+            float scale = Math.Max(0.02f, _baseSize * 1.5f * (1f / Math.Max(1f, distance * 0.6f)));
 
             // The dictionary is requested if it is not loaded yet. Until loading finishes, the
             // draw call on that frame may show nothing.

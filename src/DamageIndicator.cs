@@ -183,13 +183,12 @@ public class DamageIndicator : Script
                 else
                 {
                     // Попытка определить точное попадание через последнюю кость
-                    int lastHitBone = 0;
                     Function.Call<bool>(Hash.GET_PED_LAST_DAMAGE_BONE, ped, new OutputArgument());
                     var outputArg = new OutputArgument();
                     bool hasLastDamage = Function.Call<bool>(Hash.GET_PED_LAST_DAMAGE_BONE, ped, outputArg);
                     if (hasLastDamage)
                     {
-                        lastHitBone = outputArg.GetResult<int>();
+                        int lastHitBone = outputArg.GetResult<int>();
                         // Only the bone IDs listed in IsCriticalBone count as head shots. If no
                         // last bone is reported, the hit stays None and is drawn in the body
                         // colour.
@@ -241,8 +240,7 @@ public class DamageIndicator : Script
     {
         // The number starts 0.3 above the head bone. It is jittered by ±0.1 in X and Y and by 0 to
         // 0.2 upward, so numbers from rapid hits do not stack exactly on top of each other.
-        var pedPos = target.Bones[Bone.SkelHead].Position;
-        var pos = pedPos + new Vector3(0f, 0f, 0.3f);
+        var pos = target.Bones[Bone.SkelHead].Position + new Vector3(0f, 0f, 0.3f);
         float randX = (float)(_rng.NextDouble() - 0.5) * 0.2f;
         float randY = (float)(_rng.NextDouble() - 0.5) * 0.2f;
         float randZ = (float)_rng.NextDouble() * 0.2f;
@@ -385,8 +383,8 @@ public class DamageIndicator : Script
             _elapsed += (int)(delta * 1000f);
             // Движение: поднимаемся вверх и чуть покачиваемся по сторонам
             _position += new Vector3(
-                (float)(GameplayCamera.RightVector.X * _horizontalAmplitude * (Game.GameTime % 2 == 0 ? 1 : -1)),
-                (float)(GameplayCamera.RightVector.Y * _horizontalAmplitude * (Game.GameTime % 2 == 0 ? 1 : -1)),
+                GameplayCamera.RightVector.X * _horizontalAmplitude * (Game.GameTime % 2 == 0 ? 1 : -1),
+                GameplayCamera.RightVector.Y * _horizontalAmplitude * (Game.GameTime % 2 == 0 ? 1 : -1),
                 _verticalVelocity * delta);
             // Returns true once the lifetime has passed, and the caller then removes the
             // indicator.
@@ -394,14 +392,12 @@ public class DamageIndicator : Script
         }
         public void Draw()
         {
-            var worldPos = _position;
-            Vector2 screenPos;
-            if (!WorldToScreen(worldPos, out screenPos)) return;
+            if (!WorldToScreen(_position, out var screenPos)) return;
             // The number fades linearly from fully opaque to clear over the lifetime. For example,
             // at 550 of 1100 ms, alpha is 127.
             float alpha = Math.Max(0f, Math.Min(1f, 1f - (float)_elapsed / _lifetime));
             int a = (int)(255 * alpha);
-            float distance = Vector3.Distance(GameplayCamera.Position, worldPos);
+            float distance = Vector3.Distance(GameplayCamera.Position, _position);
             // Beyond 1/0.6 ≈ 1.67 units, the size shrinks in inverse proportion to distance, but
             // never below 0.4. For example, a base of 1.0 at 10 units gives 1/6, which is clamped
             // to 0.4.
@@ -461,7 +457,7 @@ public class DamageIndicator : Script
                 return;
 
             // The sprite fades like the text, but over 1300 ms.
-            float progress = 1f - (float)_elapsed / (float)_lifetime;
+            float progress = 1f - (float)_elapsed / _lifetime;
             int a = (int)(255 * Math.Max(0f, progress));
 
             float distance = Vector3.Distance(GameplayCamera.Position, _position);

@@ -149,9 +149,9 @@ public class DamageIndicator : Script
                 st = new PedHealthState(ped.Health, ped.Armor);
                 _states[ped.Handle] = st;
             }
-            // The two trailing flags are passed unchanged to the native check. Because line 185
-            // clears the last damager, one hit is reported only once, not on every tick until the
-            // ped is damaged again.
+            // The two trailing flags are passed unchanged to the native check. Because
+            // CLEAR_ENTITY_LAST_DAMAGE_ENTITY below clears the last damager, one hit is reported
+            // only once, not on every tick until the ped is damaged again.
             bool hasDamage = Function.Call<bool>(Hash.HAS_ENTITY_BEEN_DAMAGED_BY_ENTITY, ped, player, true, true);
 
             if (hasDamage)
